@@ -326,7 +326,7 @@ public class PlayerP2PNet : MonoBehaviour {
 			LuckyP2PNet.instance.clientInfos[mClientId].score = gamePlayerScore;
 			GameScoreCompare();
 			if(mGetScore.Length > 1) {
-				PlayerController.instance.GameDrawDestoryStone(int.Parse(mGetScore[1]));
+				PlayerController.instance.GameDrawDestoryStone(int.Parse(mGetScore[1]), false);
 			}
 		}else if(mDataType == "120") { // Get Stick Position
 			GameObject mPlayerObject = LuckyP2PNet.instance.clientInfos[mClientId].stickObject;
