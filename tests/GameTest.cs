@@ -25,6 +25,7 @@ public abstract class GameTest : IDisposable {
 		GlobalHelper.playTimesNow = -1;
 		GlobalGameHelper.btnClicked = 0;
 		Device.Ads.VideoReady = true;
+		new Honeti.I18N()._gameLang = "en";
 	}
 
 	public virtual void Dispose() {

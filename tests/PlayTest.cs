@@ -170,6 +170,8 @@ public class PlayTest : GameTest {
 		Assert.Equal("成功", Honeti.I18N.instance.getValue("^success"));
 		Run("click 中文");
 		Assert.Contains("button is disabled", output.ToString());
+		Load("LevelScene");
+		Assert.Equal("成功", Honeti.I18N.instance.getValue("^success"));
 	}
 
 	[Fact]
@@ -177,5 +179,25 @@ public class PlayTest : GameTest {
 		Load("MainScene");
 		Run("key Keypad1");
 		Assert.Single(System.IO.Directory.GetFiles(dataDir, "*.png"));
+	}
+
+	[Fact]
+	public void TheRecordLineComparesTheScoreWithTheBestsAsTheGameBegan() {
+		PlayerPrefs.SetInt("HighScore", 1);
+		StartLevel();
+		TapAimed(true);
+		TapAimed(true);
+		TapAimed(false);
+		Seconds(2);
+		Assert.Equal(2, PlayerPrefs.GetInt("HighScore"));
+		Assert.Equal(1, ScoreManager.instance.OldHighScore);
+		player.gameMode = 1;
+		MainController.instance.GamePrepare(1);
+		string screen = Show();
+		Assert.Contains("RecordScoreText: 001", screen);
+		Assert.Contains("TodayScoreText: 000", screen);
+		Assert.Contains("RecordMsgText: New Best Score!", screen);
+		ScoreManager.instance.Reset();
+		Assert.Equal(2, ScoreManager.instance.OldTodayHighScore);
 	}
 }

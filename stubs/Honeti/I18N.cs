@@ -12,7 +12,9 @@ namespace Honeti {
 
 		// file names without extension, "en" first
 		public List<string> _availableLangs = new List<string>();
-		public string _gameLang = "en";
+		// the language in use, kept for the whole run across scene loads
+		private static string gameLang = "en";
+		public string _gameLang { get { return gameLang; } set { gameLang = value; } }
 
 		private Dictionary<string, Dictionary<string, string>> langValues = new Dictionary<string, Dictionary<string, string>>();
 

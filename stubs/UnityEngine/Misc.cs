@@ -108,12 +108,6 @@ namespace UnityEngine
         readonly Dictionary<string, float> floats = new Dictionary<string, float>();
 
         public void SetFloat(string name, float value) { floats[name] = value; }
-
-        public float GetFloat(string name)
-        {
-            float value;
-            return floats.TryGetValue(name, out value) ? value : 0f;
-        }
     }
 
     public class Rigidbody : Component
@@ -123,7 +117,6 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled = true;
-        public bool isTrigger;
     }
 
     public class SphereCollider : Collider
@@ -153,7 +146,6 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public bool loop;
-        public float volume = 1;
         [NonSerialized] bool playing;
         [NonSerialized] bool paused;
 
@@ -191,7 +183,6 @@ namespace UnityEngine
 
         // A one-shot sound leaves no state behind.
         public void PlayOneShot(AudioClip clip) { }
-        public void PlayOneShot(AudioClip clip, float volumeScale) { }
     }
 
     public static class Screen
@@ -281,7 +272,6 @@ namespace UnityEngine
     {
         public bool authenticated;
         public string userName = "";
-        public string id = "";
     }
 
     // No game service here: the user is not signed in and scores are not taken.
@@ -314,8 +304,6 @@ namespace UnityEngine
     public class WWW : CustomYieldInstruction
     {
         volatile bool done;
-        string result;
-        string failure;
 
         public WWW(string url) : this(url, null, null) { }
 
@@ -336,22 +324,16 @@ namespace UnityEngine
                     {
                         foreach (DictionaryEntry h in headers) client.Headers[h.Key.ToString()] = h.Value.ToString();
                     }
-                    byte[] bytes = postData == null ? client.DownloadData(url) : client.UploadData(url, "POST", postData);
-                    result = Encoding.UTF8.GetString(bytes);
+                    if (postData == null) client.DownloadData(url); else client.UploadData(url, "POST", postData);
                 }
             }
-            catch (Exception e)
+            catch (WebException)
             {
-                failure = e.Message;
-                result = "";
             }
             done = true;
         }
 
-        public bool isDone { get { return done; } }
         public override bool keepWaiting { get { return !done; } }
-        public string text { get { return done ? result : ""; } }
-        public string error { get { return done ? failure : null; } }
     }
 
     public static class Resources
