@@ -1,4 +1,5 @@
 // Stand-in for DOTween's shortcut extension methods on engine objects (the ones the game calls).
+using System;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -8,10 +9,7 @@ namespace DG.Tweening
     {
         public static Tweener DOColor(this Graphic target, Color endValue, float duration)
         {
-            Color from = default(Color);
-            return DOTween.Add(target, duration,
-                rel => from = target.color,
-                e => target.color = Color.LerpUnclamped(from, endValue, e));
+            return ColorTo(target, () => target.color, c => target.color = c, endValue, duration);
         }
 
         public static Tweener DOFade(this Graphic target, float endValue, float duration)
@@ -37,10 +35,7 @@ namespace DG.Tweening
 
         public static Tweener DOColor(this Material target, Color endValue, float duration)
         {
-            Color from = default(Color);
-            return DOTween.Add(target, duration,
-                rel => from = target.color,
-                e => target.color = Color.LerpUnclamped(from, endValue, e));
+            return ColorTo(target, () => target.color, c => target.color = c, endValue, duration);
         }
 
         public static Tweener DOLocalMove(this Transform target, Vector3 endValue, float duration)
@@ -123,6 +118,14 @@ namespace DG.Tweening
         public static void DOComplete(this Component target, bool withCallbacks = false)
         {
             DOTween.ForTarget(target, true, withCallbacks);
+        }
+
+        static Tweener ColorTo(object target, Func<Color> get, Action<Color> set, Color endValue, float duration)
+        {
+            Color from = default(Color);
+            return DOTween.Add(target, duration,
+                rel => from = get(),
+                e => set(Color.LerpUnclamped(from, endValue, e)));
         }
 
         // The signed turn from a to b in degrees, between -180 and 180.
