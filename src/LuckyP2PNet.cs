@@ -3,6 +3,7 @@ using System.Text;
 using System.Net;
 using System.Net.Sockets;
 using System.Collections;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Threading;
 using UnityEngine;
@@ -129,7 +130,7 @@ public class LuckyP2PNet : MonoBehaviour {
             }
         }
 
-        if (serverMatchRecvMsgList.Count > 0) {
+        lock (serverMatchRecvMsgList) if (serverMatchRecvMsgList.Count > 0) {
             for (int icount=0;icount<serverMatchRecvMsgList.Count;icount++) {
                 if (!instance || !PlayerP2PNet.instance) {
                     break;
@@ -312,7 +313,7 @@ public class LuckyP2PNet : MonoBehaviour {
         for (int ii=1;ii<4;ii++) {
             DOTween.To((mPercent) => {}, 0f, 1f, 0.6f*ii).SetUpdate(UpdateType.Fixed).OnComplete(delegate {
                 if (PlayerP2PNet.instance.gameWillStartTimeChecked == 0f && clientSelfId != serverId) {
-                    SocketSend("001"+string.Format("{0:F5}",Time.time),serverId);
+                    SocketSend("001"+string.Format(CultureInfo.InvariantCulture,"{0:F5}",Time.time),serverId);
                 } else {
                     PlayerP2PNet.instance.GameClientMsgSendUserName(-1);
                 }
@@ -328,7 +329,7 @@ public class LuckyP2PNet : MonoBehaviour {
     }
 
     public void GameAddClientUserName(string mIp,string mName) {
-        if (clientUserNames.ContainsKey(mIp)) {
+        lock (clientInfos) if (clientUserNames.ContainsKey(mIp)) {
             clientUserNames[mIp] = mName;
         } else {
             clientUserNames.Add(mIp,mName);
@@ -372,8 +373,10 @@ public class LuckyP2PNet : MonoBehaviour {
     }
         
     public void GameAddClientClear() {
-        clientInfos.Clear();
-        clientList.Clear();
+        lock (clientInfos) {
+            clientInfos.Clear();
+            clientList.Clear();
+        }
     }
 
     public void GameAddClientList(string mIpInfos) {
@@ -387,7 +390,7 @@ public class LuckyP2PNet : MonoBehaviour {
         string[] mInfos = mIp.Split(',');
         IPAddress mAddress;
         int       mPort;
-        if (mInfos.Length > 1 && IPAddress.TryParse(mInfos[0], out mAddress) && int.TryParse(mInfos[1], out mPort) &&
+        lock (clientInfos) if (mInfos.Length > 1 && IPAddress.TryParse(mInfos[0], out mAddress) && int.TryParse(mInfos[1], out mPort) &&
             mPort >= IPEndPoint.MinPort && mPort <= IPEndPoint.MaxPort) {
             IPEndPoint mClient = new IPEndPoint(mAddress,mPort);
             PlayerP2PNetGameClientInfo mClientInfo = new PlayerP2PNetGameClientInfo();
@@ -436,7 +439,7 @@ public class LuckyP2PNet : MonoBehaviour {
     }
 
     public void GameQuitRoom(int mClientId) {
-        if (PlayerP2PNet.gameStatus == 0 && gameMatchType == 1 && privateGameIsHost) {
+        lock (clientInfos) if (PlayerP2PNet.gameStatus == 0 && gameMatchType == 1 && privateGameIsHost) {
             clientInfos.RemoveAt(mClientId);
             clientList.RemoveAt(mClientId);
             gameWillUpdateRoomInfo++;
@@ -449,7 +452,7 @@ public class LuckyP2PNet : MonoBehaviour {
     public void GameUpdateRoomInfo() {
         gameWillUpdateRoomInfo = 0;
         PlayerP2PNet.instance.privateGameCreateRoomPlayerText.text = string.Empty;
-        for (int ii=0;ii<clientList.Count;ii++) {
+        lock (clientInfos) for (int ii=0;ii<clientList.Count;ii++) {
             PlayerP2PNet.instance.privateGameCreateRoomPlayerText.text += clientInfos[ii].getUserName()+"\n";
         }
         PlayerP2PNet.instance.privateGameRoomPlayersTotalText.text = clientList.Count.ToString();
@@ -458,7 +461,7 @@ public class LuckyP2PNet : MonoBehaviour {
     public void GameGetRoomInfo(int mClientId) {
         string mRoomInfoStr = string.Empty;
         if (privateGameIsHost && PlayerP2PNet.gameStatus == 0 && gameMatchPrivateStatus == 1) {
-            for (int ii=0;ii<clientInfos.Count;ii++) {
+            lock (clientInfos) for (int ii=0;ii<clientInfos.Count;ii++) {
                 mRoomInfoStr += clientInfos[ii].clientIp;
                 if (mClientId == ii) {
                     mRoomInfoStr += ",1";
@@ -538,6 +541,9 @@ public class LuckyP2PNet : MonoBehaviour {
         try {
             clientSocket.Bind(ipEndOfClient);
         } catch {
+            if (clientSocket != null) {
+                clientSocket.Close();
+            }
             clientSocket = null;
         }
         if (clientSocket != null){
@@ -571,7 +577,7 @@ public class LuckyP2PNet : MonoBehaviour {
             }
 
         } else if (isServer) {
-            if (mClientId == -1) {
+            lock (clientInfos) if (mClientId == -1) {
                 EndPoint mClient;
                 for (int ii=0;ii<clientList.Count;ii++) {
                     if (ii == clientSelfId || clientInfos[ii].status < -9) {
@@ -602,10 +608,14 @@ public class LuckyP2PNet : MonoBehaviour {
     void SocketReceive() {
 		while (true) {
             socketRecvData = new byte[1024];
-            socketRecvLen = clientSocket.ReceiveFrom(socketRecvData, ref scoketFromClient);
+            try {
+                socketRecvLen = clientSocket.ReceiveFrom(socketRecvData, ref scoketFromClient);
+            } catch (SocketException) {
+                continue; // e.g. a reset from a peer that is gone
+            }
 			if (scoketFromClient.ToString() == ipEndOfServerMatch.ToString()) {
                 if (socketRecvLen > 2) { 
-					serverMatchRecvMsgList.Add(Encoding.UTF8.GetString(socketRecvData,0,socketRecvLen));
+					lock (serverMatchRecvMsgList) serverMatchRecvMsgList.Add(Encoding.UTF8.GetString(socketRecvData,0,socketRecvLen));
                 }
             } else {
                 string mRecvStr = string.Empty;
@@ -618,20 +628,22 @@ public class LuckyP2PNet : MonoBehaviour {
                         mHashOk  = GameSocketDataHash(mRecvStr) == mHash;
                     }
                 }
-                int mClientId = SocketGetClientId(scoketFromClient);
-                if (gameMatchType == 1 && PlayerController.instance.gameMode > 0 && privateGameIsHost && 
-                    PlayerP2PNet.gameStatus == 0 && gameMatchPrivateStatus  == 1
-                ) {
-                    if (mClientId == -1 && mHashOk) {
-                        GameAddClient(scoketFromClient.ToString().Replace(':',','));
-                        mClientId = clientList.Count-1;                        
+                lock (clientInfos) {
+                    int mClientId = SocketGetClientId(scoketFromClient);
+                    if (gameMatchType == 1 && PlayerController.instance.gameMode > 0 && privateGameIsHost && 
+                        PlayerP2PNet.gameStatus == 0 && gameMatchPrivateStatus  == 1
+                    ) {
+                        if (mClientId == -1 && mHashOk) {
+                            GameAddClient(scoketFromClient.ToString().Replace(':',','));
+                            mClientId = clientList.Count-1;                        
+                        }
                     }
-                }
 
-                if (mClientId > -1 && mClientId < clientInfos.Count && mHashOk) {
-                    socketRecvStr = mRecvStr;
-                    clientInfos[mClientId].activeTime = timeStamp;
-                    PlayerP2PNet.instance.GameClientMsgAdd(socketRecvStr,mClientId);
+                    if (mClientId > -1 && mClientId < clientInfos.Count && mHashOk) {
+                        socketRecvStr = mRecvStr;
+                        clientInfos[mClientId].activeTime = timeStamp;
+                        PlayerP2PNet.instance.GameClientMsgAdd(socketRecvStr,mClientId);
+                    }
                 }
             }            
         }
@@ -639,6 +651,7 @@ public class LuckyP2PNet : MonoBehaviour {
 
     public void SocketQuit() {
         gameServerIsStarted = false;
+        gameMatchServerStatus = 0;
         if (connectThread != null){
             connectThread.Interrupt();
             connectThread.Abort();

@@ -199,7 +199,11 @@ public class LuckyPanelMaker : MonoBehaviour {
 	public void DrawPanelClear() {
 		for (int i = 0; i < listPanels.Count; i++) {
 			if (scrollBgPanel != null) {
-				Destroy(scrollBgPanel.transform.Find(listPanels[i].name).gameObject);
+				// A page started this frame has no background copy yet.
+				Transform tBgPanel = scrollBgPanel.transform.Find(listPanels[i].name);
+				if (tBgPanel) {
+					Destroy(tBgPanel.gameObject);
+				}
 			}
 			Destroy(listPanels[i]);
 		}
@@ -302,6 +306,10 @@ public class LuckyPanelMaker : MonoBehaviour {
 				if (mLoadingMask != null) {
 					Destroy(mLoadingMask.gameObject, panelLoadingTime);
 				}
+			}
+			// A page removed or cleared during the wait is not built further.
+			if (!listPanels.Contains(mPanels[0])) {
+				yield break;
 			}
 		}
 		if (mPanels[0]) {

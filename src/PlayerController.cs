@@ -694,7 +694,7 @@ public class PlayerController : MonoBehaviour {
 						SoundManager.instance.PlaySound(SoundManager.instance.scoreAudio,false,true);
 						ParticleSystem mStickParticle = Instantiate(stoneEffectPrefab);
 						mStickParticle.transform.SetParent(stickObject.transform,false);
-						Destroy (mStickParticle, 1f);
+						Destroy (mStickParticle.gameObject, 1f);
 						ScoreManager.instance.AddScore (1);
 
 					}
@@ -802,13 +802,13 @@ public class PlayerController : MonoBehaviour {
 
 				ParticleSystem mEffect = Instantiate(successEffectPrefab);
 				mEffect.transform.SetParent(planetParent.transform,false);
-				Destroy (mEffect, 15f);
+				Destroy (mEffect.gameObject, 15f);
 
 			} else {
 
 				ParticleSystem mEffect = Instantiate(stoneBreakEffectPrefab);
 				mEffect.transform.SetParent(stickObject.transform,false);
-				Destroy (mEffect, 15f);
+				Destroy (mEffect.gameObject, 15f);
 
 			}
 

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Collections;
+using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
 using DG.Tweening;
@@ -52,11 +53,11 @@ public class PlayerP2PNet : MonoBehaviour {
 			bool inputIsGood = false;
 			int mPort = 0;
 			if(mText != null && mText.Length > 2) {
-				mPort = int.Parse(mText);
+				int.TryParse(mText, out mPort);
 			}
 			if(mPort > 0) {
 				inputIsGood = true;
-				PlayerPrefs.SetInt(p2pPortSaveKey, int.Parse(mText));
+				PlayerPrefs.SetInt(p2pPortSaveKey, mPort);
 				PlayerPrefs.Save();
 				LuckyP2PNet.instance.gameServerIsStarted = false;
 				StartCoroutine(LuckyP2PNet.instance.GameServerStart());
@@ -92,7 +93,7 @@ public class PlayerP2PNet : MonoBehaviour {
 		if(gamePlayerPosTimer <= 0) {
 			if(gameStatus == 1 && MainController.instance.gameIsRunning == 1 && PlayerController.instance.stickObject) {
 				gamePlayerPosTimerId ++;
-				string mPosData = string.Format("{0}_{1}_{2}_{3}_{4}_",
+				string mPosData = string.Format(CultureInfo.InvariantCulture, "{0}_{1}_{2}_{3}_{4}_",
 				 	PlayerController.instance.stickObject.transform.localPosition.x,
 				 	PlayerController.instance.stickObject.transform.localEulerAngles.y,
 				 	PlayerController.instance.stickObject.transform.localPosition.z
@@ -121,7 +122,7 @@ public class PlayerP2PNet : MonoBehaviour {
 			PublicGameStart();
 		}
 
-		if(gameClientMsgList.Count > 0) {
+		lock(gameClientMsgList) if(gameClientMsgList.Count > 0) {
 			if(gameClientMsgList.Count == gameClientMsgClientList.Count) {
 				for(int i = 0; i < gameClientMsgList.Count ; i ++) {
 					if(!instance || !LuckyP2PNet.instance) {
@@ -166,13 +167,17 @@ public class PlayerP2PNet : MonoBehaviour {
 	private List<int> gameClientMsgClientList = new List<int>();
 	private int gameClientMsgListError = 0;
 	public void GameClientMsgAdd(string mMsgData, int mClientId) {
-		gameClientMsgList.Add(mMsgData);
-		gameClientMsgClientList.Add(mClientId);
+		lock(gameClientMsgList) {
+			gameClientMsgList.Add(mMsgData);
+			gameClientMsgClientList.Add(mClientId);
+		}
 	}
 
 	public void GameClientMsgClear() {
-		gameClientMsgList.Clear();
-		gameClientMsgClientList.Clear();
+		lock(gameClientMsgList) {
+			gameClientMsgList.Clear();
+			gameClientMsgClientList.Clear();
+		}
 	}
 
 	public void GameClientMsgParseUserName(string mData, int mClientId) {
@@ -215,14 +220,14 @@ public class PlayerP2PNet : MonoBehaviour {
 			yield break;
 		}else if(mDataType == "001") {
 			if(LuckyP2PNet.instance.clientSelfId == 0) { // Host Mode
-				LuckyP2PNet.instance.SocketSend("002" + mData + "," + string.Format("{0:F5}", (gameWillStartTime - Time.time)), mClientId);
+				LuckyP2PNet.instance.SocketSend("002" + mData + "," + string.Format(CultureInfo.InvariantCulture, "{0:F5}", (gameWillStartTime - Time.time)), mClientId);
 			}
 		}else if(mDataType == "002") {
 			if(LuckyP2PNet.instance.clientSelfId != 0) {
 				if(gameWillStartTimeChecked == 0) { // Only first time
 					string[] mGetClientInfo = mData.Split(',');
-					float mGetStartTime = float.Parse(mGetClientInfo[0]);
-					float mGetStartWillTime = float.Parse(mGetClientInfo[1]);
+					float mGetStartTime = float.Parse(mGetClientInfo[0], CultureInfo.InvariantCulture);
+					float mGetStartWillTime = float.Parse(mGetClientInfo[1], CultureInfo.InvariantCulture);
 					mGetStartWillTime -= (Time.time - mGetStartTime) / 2f;
 
 					if(gameStatus > 2) {
@@ -339,15 +344,15 @@ public class PlayerP2PNet : MonoBehaviour {
 				int mPosId = int.Parse(mGetPosInfo[3]);
 				if(mPosId > LuckyP2PNet.instance.clientInfos[mClientId].lastPosId) {
 					float mGetBeforeTime = LuckyP2PNet.instance.clientInfos[mClientId].lastPosTime;
-					float mGetTime2 = float.Parse(mGetPosInfo[4]);
+					float mGetTime2 = float.Parse(mGetPosInfo[4], CultureInfo.InvariantCulture);
 					LuckyP2PNet.instance.clientInfos[mClientId].lastPosId = mPosId;
 					LuckyP2PNet.instance.clientInfos[mClientId].lastPosTime = mGetTime2;
 
 					Vector3 mNeedPos = gamePlayerStartPos;
 					Vector3 mNeedRotate = Vector3.zero;
-					mNeedPos.x = float.Parse(mGetPosInfo[0]);
-					mNeedPos.z = float.Parse(mGetPosInfo[2]);
-					mNeedRotate.y = float.Parse(mGetPosInfo[1]);
+					mNeedPos.x = float.Parse(mGetPosInfo[0], CultureInfo.InvariantCulture);
+					mNeedPos.z = float.Parse(mGetPosInfo[2], CultureInfo.InvariantCulture);
+					mNeedRotate.y = float.Parse(mGetPosInfo[1], CultureInfo.InvariantCulture);
 
 					if(LuckyP2PNet.instance.gameMatchType == 0 && LuckyP2PNet.instance.use1v1Mode) {
 						gamePlayerPos = mNeedPos;
@@ -388,6 +393,10 @@ public class PlayerP2PNet : MonoBehaviour {
 				if(gameStatus > 8) {
 					string mGetHash = string.Empty;
 					if(mData == "A") {
+						if(LuckyP2PNet.instance.clientSelfId != 0) { // The first player picks the map
+							LuckyP2PNet.instance.SocketSend("190A", mClientId);
+							yield break;
+						}
 						mGetHash = Random.Range(0, 987654321).ToString();
 						LuckyP2PNet.instance.SocketSend("190" + mGetHash, mClientId);
 					}else {
@@ -568,7 +577,7 @@ public class PlayerP2PNet : MonoBehaviour {
 	private List<PlayerP2PNetGameClientInfo> PrivateGameClientInfoSortList = new List<PlayerP2PNetGameClientInfo>();
 	private void PrivateGameUpdateInfo() {
 		PrivateGameClientInfoSortList.Clear();
-		for(int i = 0; i < LuckyP2PNet.instance.clientInfos.Count ; i ++) {
+		lock(LuckyP2PNet.instance.clientInfos) for(int i = 0; i < LuckyP2PNet.instance.clientInfos.Count ; i ++) {
 			PrivateGameClientInfoSortList.Add(LuckyP2PNet.instance.clientInfos[i]);
 		}
 		PrivateGameClientInfoSortList.Sort(PrivateGameClientInfoSortCompare);
@@ -635,7 +644,7 @@ public class PlayerP2PNet : MonoBehaviour {
 			DOTween.To(delegate (float mPercent) {
 			}, 0f, 1f, 0.6f * i + 0.2f).SetUpdate(UpdateType.Fixed, true).OnComplete(delegate() { // Send Read Signal to Host
 				if(gameWillStartTimeChecked == 0) {
-					LuckyP2PNet.instance.SocketSend("001" + string.Format("{0:F5}", Time.time), 0);
+					LuckyP2PNet.instance.SocketSend("001" + string.Format(CultureInfo.InvariantCulture, "{0:F5}", Time.time), 0);
 				}
 			});
 		}

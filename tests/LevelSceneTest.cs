@@ -152,8 +152,8 @@ public class LevelSceneTest : GameTest {
 		Run("click 00");
 		LuckyPanelMaker levels = Level.panelMaker[1];
 		levels.DrawPanelsOneAt = Level.LevelDrawPanelAt;
-		levels.DrawPanelClear();
-		levels.MakeMe();
+		Level.DrawPanelMaker(1);
+		Level.DrawPanelMaker(1); // again in the frame the pages start, before their background copies
 		Frames(4);
 		Assert.Equal(new[] { "0", "1" }, Pages(levels));
 
@@ -185,22 +185,34 @@ public class LevelSceneTest : GameTest {
 		}
 	}
 
-	[Fact]
-	public void LuckyPanelMakerXSnapsToTheNearestPageWhenADragEnds() {
+	// A LuckyPanelMakerX over ids 0..9, 4 a page: 3 pages of width 1000, with a background panel
+	// when asked.
+	static LuckyPanelMakerX NewPager(bool withBg) {
 		var main = new GameObject("Pager");
 		main.AddComponent<RectTransform>();
-		var scroll = new GameObject("PagerScroll");
-		var scrollRect = scroll.AddComponent<RectTransform>();
-		scroll.transform.SetParent(main.transform, false);
 		var area = new GameObject("Page");
 		area.AddComponent<RectTransform>();
 		var pager = main.AddComponent<LuckyPanelMakerX>();
 		pager.mainPanel = main;
-		pager.scrollPanel = scroll;
+		pager.scrollPanel = new GameObject("PagerScroll");
+		pager.scrollPanel.AddComponent<RectTransform>();
+		pager.scrollPanel.transform.SetParent(main.transform, false);
+		if (withBg) {
+			pager.scrollBgPanel = new GameObject("PagerScrollBg");
+			pager.scrollBgPanel.AddComponent<RectTransform>();
+			pager.scrollBgPanel.transform.SetParent(main.transform, false);
+		}
 		pager.areaPanelPrefab = EngineHost.MakePrefab(area);
 		pager.itemTotal = 9;
 		pager.areaItemTotal = 4;
 		pager.areaPanelWidth = 1000;
+		return pager;
+	}
+
+	[Fact]
+	public void LuckyPanelMakerXSnapsToTheNearestPageWhenADragEnds() {
+		LuckyPanelMakerX pager = NewPager(false);
+		var scrollRect = pager.scrollPanel.GetComponent<RectTransform>();
 		var drawn = new List<int>();
 		pager.DrawPanelsOneAt = (id, panels) => drawn.Add(id);
 		var ends = new List<string>();
@@ -221,5 +233,29 @@ public class LevelSceneTest : GameTest {
 		// Page 2 now sits at the view's centre.
 		GameObject two = pager.listPanels.Single(p => p.name == "2");
 		Assert.Equal(0f, two.transform.localPosition.x + scrollRect.anchoredPosition.x);
+	}
+
+	[Fact]
+	public void LuckyPanelMakerXKeepsOneBackgroundCopyForEachPageItHolds() {
+		LuckyPanelMakerX pager = NewPager(true);
+		pager.areaCheckDrawTotal = 0; // only the page in view
+		Func<string[]> bgPages = () => Enumerable.Range(0, pager.scrollBgPanel.transform.childCount)
+			.Select(i => pager.scrollBgPanel.transform.GetChild(i).gameObject.name).ToArray();
+		pager.MakeMe();
+		pager.DrawPanelClear(); // in the frame the page starts, before its background copy
+		pager.MakeMe();
+		pager.updateStatus = true;
+		Frames(2);
+		Assert.Equal(new[] { "0" }, bgPages());
+
+		// Over to page 1 and straight back: page 1 goes in the frame after it was started.
+		EngineHost.SetMouse(true, 20, 0);
+		Frames(1);
+		EngineHost.SetMouse(true, -20, 0);
+		Frames(1);
+		EngineHost.SetMouse(false, 0, 0);
+		Frames(30);
+		Assert.Equal(new[] { "0" }, pager.listPanels.Select(p => p.name));
+		Assert.Equal(new[] { "0" }, bgPages());
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -17,8 +18,10 @@ public class P2PTest : GameTest {
 	UdpClient peer;
 	readonly List<string> fromGame = new List<string>();   // bodies the peer got from the game (hash checked)
 	readonly List<string> fromServer = new List<string>(); // what the peer got from the match server
+	readonly CultureInfo culture = CultureInfo.CurrentCulture;
 
 	public override void Dispose() {
+		CultureInfo.CurrentCulture = culture;
 		if (peer != null) {
 			peer.Close();
 		}
@@ -314,10 +317,12 @@ public class P2PTest : GameTest {
 		ToGame("011" + PeerId + "|" + GameId + ",1|"); // the host's room list: the joiner is 1
 		Wait(() => Net.clientSelfId == 1 && Net.clientInfos.Count == 2, "the room list was not taken");
 
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE"); // a device that writes 1,5
 		ToGame("200424242");
-		Wait(() => PlayerP2PNet.gameStatus == 1, "the game did not start");
+		Wait(() => fromGame.Exists(s => s.StartsWith("001")), "the joiner did not ask the host for the start time");
+		ToGame("002" + fromGame.Find(s => s.StartsWith("001")).Substring(3) + ",0.50000"); // half a second to go
+		Assert.True(Until(() => PlayerP2PNet.gameStatus == 1, 1.5f), "the game did not start on the host's time");
 		Assert.Equal("424242", PlayerController.instance.levelSeeds);
 		Assert.True(Page(11).activeSelf);
-		Assert.Contains(fromGame, s => s.StartsWith("001")); // asked the host for the start time
 	}
 }
