@@ -22,9 +22,9 @@ public class BlockManager : MonoBehaviour {
 		if (itemStatus == 1) {
 			//shield breaks the stone
 			if (mOther.itemType == 0) {
-				PlayerController.instance.GameDrawDestoryStoneObject (mOther);
+				PlayerController.instance.GameDrawDestroyStoneObject (mOther);
 			} else {
-				PlayerController.instance.GameDrawDestoryStone (mOther.itemTag, true);
+				PlayerController.instance.GameDrawDestroyStone (mOther.itemTag, true);
 			}
 		} else {
 			PlayerController.instance.gameOverType = 0;

@@ -37,7 +37,7 @@ public class LevelSceneController : MonoBehaviour {
     }
 
     private float mouseMovedX = 0;
-    private float lastFrameMousePositonX = 100000;
+    private float lastFrameMousePositionX = 100000;
 
     private int showObjectId = 0;
     private int levelHelpIsUsed;
@@ -173,9 +173,9 @@ public class LevelSceneController : MonoBehaviour {
         var target = panelMaker[0];
         var target1 = mPanels[0];
 
-        var candyTotal = target.areaItemTotal;
-        var idPage = mPageId * candyTotal;
-        for(int i = 0; i < candyTotal; i++) {
+        var worldGroup = target.areaItemTotal;
+        var idPage = mPageId * worldGroup;
+        for(int i = 0; i < worldGroup; i++) {
             var showId = i + idPage;
             if(showId > GlobalGameHelper.maxWorld) {
                 break;

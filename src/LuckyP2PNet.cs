@@ -45,7 +45,7 @@ public class LuckyP2PNet : MonoBehaviour {
     private string  serverMatchIp = string.Empty;
 	private string  socketClientIp = string.Empty;
     private Socket  clientSocket;  
-    private EndPoint   scoketFromClient,ipEndOfServerMatch;
+    private EndPoint   socketFromClient,ipEndOfServerMatch;
     private IPEndPoint ipEndOfClient;
     private byte[]  socketRecvData = new byte[1024];
 	private string  socketRecvStr;
@@ -547,7 +547,7 @@ public class LuckyP2PNet : MonoBehaviour {
             clientSocket = null;
         }
         if (clientSocket != null){
-            scoketFromClient = new IPEndPoint(IPAddress.Any, 0);
+            socketFromClient = new IPEndPoint(IPAddress.Any, 0);
 
             connectThread = new Thread(new ThreadStart(SocketReceive));
             connectThread.Start();
@@ -609,11 +609,11 @@ public class LuckyP2PNet : MonoBehaviour {
 		while (true) {
             socketRecvData = new byte[1024];
             try {
-                socketRecvLen = clientSocket.ReceiveFrom(socketRecvData, ref scoketFromClient);
+                socketRecvLen = clientSocket.ReceiveFrom(socketRecvData, ref socketFromClient);
             } catch (SocketException) {
                 continue; // e.g. a reset from a peer that is gone
             }
-			if (scoketFromClient.ToString() == ipEndOfServerMatch.ToString()) {
+			if (socketFromClient.ToString() == ipEndOfServerMatch.ToString()) {
                 if (socketRecvLen > 2) { 
 					lock (serverMatchRecvMsgList) serverMatchRecvMsgList.Add(Encoding.UTF8.GetString(socketRecvData,0,socketRecvLen));
                 }
@@ -629,12 +629,12 @@ public class LuckyP2PNet : MonoBehaviour {
                     }
                 }
                 lock (clientInfos) {
-                    int mClientId = SocketGetClientId(scoketFromClient);
+                    int mClientId = SocketGetClientId(socketFromClient);
                     if (gameMatchType == 1 && PlayerController.instance.gameMode > 0 && privateGameIsHost && 
                         PlayerP2PNet.gameStatus == 0 && gameMatchPrivateStatus  == 1
                     ) {
                         if (mClientId == -1 && mHashOk) {
-                            GameAddClient(scoketFromClient.ToString().Replace(':',','));
+                            GameAddClient(socketFromClient.ToString().Replace(':',','));
                             mClientId = clientList.Count-1;                        
                         }
                     }

@@ -106,7 +106,7 @@ public class LuckyPanelMaker : MonoBehaviour {
 			if (nowItemId < (areaItemTotal/3f)) {
 				panelMovedPosY += areaPanelHeight * 0.3f;
 			}
-			// These are the same bounds DrawPanleMove enforces, so the start position is one that
+			// These are the same bounds DrawPanelMove enforces, so the start position is one that
 			// dragging can reach.
 			if (panelMovedPosY < -areaMaxHeight) {
 				panelMovedPosY = -areaMaxHeight;
@@ -144,11 +144,11 @@ public class LuckyPanelMaker : MonoBehaviour {
 					mouseMoveSpeedNow = mouseMoveEndSpeed;
 					mouseMoveSpeedDirection = tMoveSpeed > 0 ? 1 : -1;
 				}
-				DrawPanleMove(tMoveSpeed * mouseMoveSpeed);
+				DrawPanelMove(tMoveSpeed * mouseMoveSpeed);
 			}
 			else if (mouseMoveSpeedNow > 0) {
 				mouseMoveSpeedNow -= Time.deltaTime * mouseMoveEndSpeedFps;
-				DrawPanleMove(mouseMoveSpeedNow * mouseMoveSpeedDirection);
+				DrawPanelMove(mouseMoveSpeedNow * mouseMoveSpeedDirection);
 			}
 		}
 	}
@@ -156,7 +156,7 @@ public class LuckyPanelMaker : MonoBehaviour {
 	/// When DrawPanelMoveCustom is set, it replaces clamping, positioning and page building
 	/// entirely.
 	/// </summary>
-	public void DrawPanleMove(float mPosY) {
+	public void DrawPanelMove(float mPosY) {
 		if (DrawPanelMoveCustom != null) {
 			DrawPanelMoveCustom(mPosY);
 			return;

@@ -84,7 +84,7 @@ public class LuckyPanelMakerX : MonoBehaviour {
 		float nowItemId = (itemNowId - panelBtnStartId) % areaItemTotal;
 		// Example: page 2 with direction -1 gives an offset of 2000.
 		panelMovedPosX = -areaNowId * areaPanelWidth * direction;
-		DrawPanleSetPos();
+		DrawPanelSetPos();
 
 		DrawPanelsAt(areaNowId);
 	}
@@ -109,31 +109,31 @@ public class LuckyPanelMakerX : MonoBehaviour {
 					mouseMoveSpeedNow = mouseMoveEndSpeed;
 					mouseMoveSpeedDirection = tMoveSpeed > 0 ? 1 : -1;
 				}
-				DrawPanleMove(tMoveSpeed * mouseMoveSpeed);
+				DrawPanelMove(tMoveSpeed * mouseMoveSpeed);
 			}
 			else if (mouseMoveSpeedNow > 0) {
 				mouseMoveSpeedNow -= Time.deltaTime * mouseMoveEndSpeedFps;
-				DrawPanleMove(mouseMoveSpeedNow * mouseMoveSpeedDirection);
+				DrawPanelMove(mouseMoveSpeedNow * mouseMoveSpeedDirection);
 			}
 			if (tLastSpeed > 0 && mouseMoveSpeedNow <= 0) {
-				DrawPanleMoveEnd();
+				DrawPanelMoveEnd();
 			}
 		}
 	}
 
-	private void DrawPanleMoveEnd() {
+	private void DrawPanelMoveEnd() {
 		if (endCheckPagePos) {
 			// This must run first because it sets areaNowId, which the snap offset is built from.
 			// Example: offset 1400, width 1000, direction -1 rounds to page 1, giving offset 1000.
 			DrawPanelsAt(Mathf.RoundToInt(panelMovedPosX * -direction / areaPanelWidth));
 			panelMovedPosX = -areaNowId * areaPanelWidth * direction;
-			DrawPanleSetPos();
+			DrawPanelSetPos();
 		}
 		// This runs even when endCheckPagePos is off.
 		MoveEndCallBack(areaNowId, areaTotal);
 	}
 
-	private void DrawPanleSetPos() {
+	private void DrawPanelSetPos() {
 		Vector3 tPos = scrollPanelRect.anchoredPosition;
 		tPos.x = panelMovedPosX;
 		scrollPanelRect.anchoredPosition = tPos;
@@ -142,7 +142,7 @@ public class LuckyPanelMakerX : MonoBehaviour {
 		}
 	}
 
-	private void DrawPanleMove(float mPosX) {
+	private void DrawPanelMove(float mPosX) {
 		// When DrawPanelMoveCustom is set, it replaces clamping, positioning and page building.
 		if (DrawPanelMoveCustom != null) {
 			DrawPanelMoveCustom(mPosX);
@@ -160,7 +160,7 @@ public class LuckyPanelMakerX : MonoBehaviour {
 			mouseMoveSpeedNow = 0;
 		}
 		panelMovedPosX = tPosX;
-		DrawPanleSetPos();
+		DrawPanelSetPos();
 
 		DrawPanelsAt(Mathf.FloorToInt(panelMovedPosX * -direction / areaPanelWidth));
 	}

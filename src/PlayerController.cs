@@ -32,8 +32,8 @@ public class PlayerController : MonoBehaviour {
 	private int blockTextureType = 0;
 	private Texture[] blockTexture = new Texture[5];
 	public int stickStatus = -1;
-	private List<BlockManager> blockMangerList = new List<BlockManager>();
-	private List<BlockManager> stoneMangerList = new List<BlockManager>();
+	private List<BlockManager> blockManagerList = new List<BlockManager>();
+	private List<BlockManager> stoneManagerList = new List<BlockManager>();
 	public int stickSpeedDirection = -1;
 	private float stickSpeed = 10;
 
@@ -250,12 +250,12 @@ public class PlayerController : MonoBehaviour {
 			}
 		} else {
 
-			int sirumaxnum = (int)(ballMaxNum * (0.2f + level * 0.004f));
-			sirumaxnum -= levelTarget;
+			int mStoneTotal = (int)(ballMaxNum * (0.2f + level * 0.004f));
+			mStoneTotal -= levelTarget;
 
-			int[] ballIds = GlobalHelper.RandomGetArrayBySeed (0, ballMaxNum - 1, sirumaxnum, levelSeeds+" Map ");
+			int[] ballIds = GlobalHelper.RandomGetArrayBySeed (0, ballMaxNum - 1, mStoneTotal, levelSeeds+" Map ");
 
-			for (int i = 0; i < sirumaxnum; i++) {
+			for (int i = 0; i < mStoneTotal; i++) {
 
 				GameObject mBlock = Instantiate(stonePrefab);
 				mBlock.transform.SetParent (groundParent.transform, false);
@@ -273,27 +273,27 @@ public class PlayerController : MonoBehaviour {
 	}
 
 
-	public void GameDrawDestoryStoneObject(BlockManager mManager) {
+	public void GameDrawDestroyStoneObject(BlockManager mManager) {
 		if (mManager.gameObject) {
 			ParticleSystem mStickParticle = Instantiate(stoneEffectPrefab);
 			mStickParticle.transform.SetParent( mManager.gameObject.transform.parent,false);
 			mStickParticle.transform.localPosition = mManager.transform.localPosition;
 			Destroy (mStickParticle.gameObject, 5f);
 			Destroy (mManager.gameObject);
-			stoneMangerList.Remove (mManager);
+			stoneManagerList.Remove (mManager);
 		}
 	}
 
-	public void GameDrawDestoryStone(int mId, bool mIsScore) {
+	public void GameDrawDestroyStone(int mId, bool mIsScore) {
 
-		if (mId < stoneMangerList.Count && stoneMangerList[mId] && stoneMangerList[mId].gameObject) {
+		if (mId < stoneManagerList.Count && stoneManagerList[mId] && stoneManagerList[mId].gameObject) {
 
-			stoneMangerList [mId].itemStatus = -1;
+			stoneManagerList [mId].itemStatus = -1;
 			ParticleSystem mStickParticle = Instantiate(stoneEffectPrefab);
 			mStickParticle.transform.SetParent(groundParent.transform,false);
-			mStickParticle.transform.localPosition = stoneMangerList[mId].transform.localPosition;
+			mStickParticle.transform.localPosition = stoneManagerList[mId].transform.localPosition;
 			Destroy (mStickParticle.gameObject, 6f);
-			Destroy (stoneMangerList[mId].gameObject);
+			Destroy (stoneManagerList[mId].gameObject);
 
 		}
 
@@ -312,10 +312,10 @@ public class PlayerController : MonoBehaviour {
 		GameObject mBlock = Instantiate(stonePrefab);
 		mBlock.transform.SetParent (planetParent.transform, false);
 
-		BlockManager mBlockManger = mBlock.GetComponent<BlockManager> ();
-		mBlockManger.itemTag = stoneMangerList.Count;
-		mBlockManger.itemType = 2;
-		stoneMangerList.Add (mBlockManger);
+		BlockManager mBlockManager = mBlock.GetComponent<BlockManager> ();
+		mBlockManager.itemTag = stoneManagerList.Count;
+		mBlockManager.itemType = 2;
+		stoneManagerList.Add (mBlockManager);
 
 		mBlock.transform.localPosition = mPos;
 
@@ -353,7 +353,7 @@ public class PlayerController : MonoBehaviour {
 
 			stickLastId = stickNowId;
 			ScoreManager.instance.Reset ();
-			bool isNewLevie = true;
+			bool isNewLevel = true;
 
 			for (int i = 0; i < groundParent.transform.childCount; i++) {
 				Destroy (groundParent.transform.GetChild (i).gameObject);
@@ -367,8 +367,8 @@ public class PlayerController : MonoBehaviour {
 
 			scoreTxt.gameObject.SetActive (true);
 			scoreTxt.text = (levelTarget - ScoreManager.instance.Score).ToString();
-			blockMangerList.Clear ();
-			stoneMangerList.Clear ();
+			blockManagerList.Clear ();
+			stoneManagerList.Clear ();
 
 			centerDirection = level % 2 == 1 ? 1 : -1;
 			stickSpeedDirection = centerDirection * -1;
@@ -429,7 +429,7 @@ public class PlayerController : MonoBehaviour {
 			
 			}
 
-			if (isNewLevie && levelTarget > 0 && level == levelMax) {
+			if (isNewLevel && levelTarget > 0 && level == levelMax) {
 				
 				//retry times
 

@@ -205,7 +205,7 @@ public class PlayerP2PNet : MonoBehaviour {
 	}
 
 	private IEnumerator GameClientMsgParse(string mMsgData, int mClientId) {
-		yield return null; // Await for other String splite finished.
+		yield return null; // Await for other String split finished.
 		string mDataType = "000";
 		string mData = string.Empty;
 
@@ -255,28 +255,28 @@ public class PlayerP2PNet : MonoBehaviour {
 			}
 		}else if(mDataType == "011") { // Get Client List
 			if(!LuckyP2PNet.instance.privateGameIsHost && LuckyP2PNet.instance.gameMatchType == 1 && PlayerController.instance.gameMode > 0) {
-				string[] mGetCleintList = mData.Split('|');
+				string[] mGetClientList = mData.Split('|');
 				int iGetClientI = 0;
-				for(int mi = 0; mi < mGetCleintList.Length ; mi ++) {
-					if(mGetCleintList[mi].IndexOf(',') > -1) {
-						string[] mGetCleintListInfo = mGetCleintList[mi].Split(',');
-						if(mGetCleintListInfo.Length > 2 && mGetCleintListInfo[2] == "1") {
+				for(int mi = 0; mi < mGetClientList.Length ; mi ++) {
+					if(mGetClientList[mi].IndexOf(',') > -1) {
+						string[] mGetClientListInfo = mGetClientList[mi].Split(',');
+						if(mGetClientListInfo.Length > 2 && mGetClientListInfo[2] == "1") {
 							LuckyP2PNet.instance.clientSelfId = iGetClientI;
-							mGetCleintList[mi] = mGetCleintListInfo[0] + "," + mGetCleintListInfo[1];
+							mGetClientList[mi] = mGetClientListInfo[0] + "," + mGetClientListInfo[1];
 						}
 						if(LuckyP2PNet.instance.clientInfos.Count <= iGetClientI) {
-							LuckyP2PNet.instance.GameAddClient(mGetCleintList[mi]);
+							LuckyP2PNet.instance.GameAddClient(mGetClientList[mi]);
 						}else {
 							PlayerP2PNetGameClientInfo mInfo = LuckyP2PNet.instance.clientInfos[iGetClientI];
-							if(mInfo.clientIp == mGetCleintList[mi]) {
+							if(mInfo.clientIp == mGetClientList[mi]) {
 								mInfo.status = 0;
 							}else {
-								IPEndPoint mGetEndPoint = new IPEndPoint(IPAddress.Parse(mGetCleintListInfo[0]), int.Parse(mGetCleintListInfo[1]));
+								IPEndPoint mGetEndPoint = new IPEndPoint(IPAddress.Parse(mGetClientListInfo[0]), int.Parse(mGetClientListInfo[1]));
 								EndPoint mRemovePoint = LuckyP2PNet.instance.clientList[iGetClientI];
 								LuckyP2PNet.instance.clientList[iGetClientI] = mGetEndPoint;
 								mRemovePoint = null;
 								mInfo.clientId = iGetClientI;
-								mInfo.clientIp = mGetCleintList[mi];
+								mInfo.clientIp = mGetClientList[mi];
 
 								mInfo.userName = "#";
 								mInfo.status = 0;
@@ -331,7 +331,7 @@ public class PlayerP2PNet : MonoBehaviour {
 			LuckyP2PNet.instance.clientInfos[mClientId].score = gamePlayerScore;
 			GameScoreCompare();
 			if(mGetScore.Length > 1) {
-				PlayerController.instance.GameDrawDestoryStone(int.Parse(mGetScore[1]), false);
+				PlayerController.instance.GameDrawDestroyStone(int.Parse(mGetScore[1]), false);
 			}
 		}else if(mDataType == "120") { // Get Stick Position
 			GameObject mPlayerObject = LuckyP2PNet.instance.clientInfos[mClientId].stickObject;
@@ -751,4 +751,4 @@ public class PlayerP2PNet : MonoBehaviour {
 		}
 	}
 
-} // End PlayerP2PNert
+} // End PlayerP2PNet
