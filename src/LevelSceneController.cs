@@ -355,7 +355,7 @@ public class LevelSceneController : MonoBehaviour {
                 preMinOffSet = (int)(preMaxOffSet / 2 - offSetX);
             }
 
-            bgPoints[i + 1] = new Vector2(X + offSetX * pointPreDirection, (float)offSetY);
+            bgPoints[i + 1] = new Vector2(X + offSetX * pointPreDirection, offSetY);
         }
 
         var levelGroup = target.areaItemTotal;

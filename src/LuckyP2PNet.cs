@@ -78,20 +78,19 @@ public class LuckyP2PNet : MonoBehaviour {
 
         if (gameMatchType == 0 && serverMatchSendStatus > 0 && gameFindingGameServer) {
             if (serverMatchSendTimer >= 2f) {
-                int mTotal = serverMatchSendTotal;
                 if (serverMatchSendStatus == 1f) {
                     if (serverMatchSendTotal > 3) {
                         GameServerIsDown();
                     } else {
                         GameFindPublicMatch();
-                        serverMatchSendTotal = mTotal + 1;
+                        serverMatchSendTotal++;
                     }
                 } else if (serverMatchSendStatus == 2f) {
                     if (serverMatchSendTotal > 3) {
                         GameServerIsDown();
                     } else {
                         GameServerMatchSendMsg("001A");
-                        serverMatchSendTotal = mTotal + 1;
+                        serverMatchSendTotal++;
                     }
                 } else if (serverMatchSendStatus == 3f) {
                     GameServerMatchSendMsg("000");
@@ -294,8 +293,7 @@ public class LuckyP2PNet : MonoBehaviour {
         GameAddClientClear();
         clientUserNames.Clear();
 
-        string mMsg = string.Empty;
-        GameServerMatchSendMsg("000"+mMsg);
+        GameServerMatchSendMsg("000");
     }
 
     public void GameFindPublicMatchDone() {
@@ -525,8 +523,7 @@ public class LuckyP2PNet : MonoBehaviour {
     }
 
     public static string GameSocketDataHash(string mStr) {
-        string mCode = string.Empty;
-        mCode = GlobalHelper.RandomXXHashGetCode(mStr+instance.socketHash).ToString().PadLeft(6,'0');
+        string mCode = GlobalHelper.RandomXXHashGetCode(mStr+instance.socketHash).ToString().PadLeft(6,'0');
         mCode = mCode.Substring(mCode.Length-6);
         return mCode;
     }
@@ -600,9 +597,7 @@ public class LuckyP2PNet : MonoBehaviour {
     }
 
     private int SocketGetClientId(EndPoint mClient) {
-        int mResult = -1;
-        mResult = clientList.IndexOf(mClient);
-        return mResult;
+        return clientList.IndexOf(mClient);
     }
 
     void SocketReceive() {

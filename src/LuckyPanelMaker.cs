@@ -288,7 +288,7 @@ public class LuckyPanelMaker : MonoBehaviour {
 		}
 		GameObject[] mPanels = new GameObject[2];
 		for (int i = 0; i < mPanelTotal; i++) {
-			GameObject mPanel = (GameObject)Instantiate(areaPanelPrefab, mPos, Quaternion.identity);
+			GameObject mPanel = Instantiate(areaPanelPrefab, mPos, Quaternion.identity);
 			mPanel.transform.SetParent(mPanelParents[i].transform, false);
 			mPanel.GetComponent<RectTransform>().sizeDelta = new Vector2(1024, areaPanelHeight);
 			// The name is the page id, which DrawPanelsAt and DrawPanelClear match on.

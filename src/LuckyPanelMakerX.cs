@@ -236,8 +236,6 @@ public class LuckyPanelMakerX : MonoBehaviour {
 	IEnumerator DrawOnePanel(int mId) {
 		// 设置绘制坐标
 		Vector3 mPos = Vector3.zero;
-		mPos.y = 0f;
-		mPos.z = 0f;
 		// This is the opposite sign to the scroll offset, so the current page sits at x 0.
 		mPos.x = mId * areaPanelWidth * direction;
 
@@ -250,7 +248,7 @@ public class LuckyPanelMakerX : MonoBehaviour {
 		}
 		GameObject[] mPanels = new GameObject[2];
 		for (int i = 0; i < mPanelTotal; i++) {
-			GameObject mPanel = (GameObject)Instantiate(areaPanelPrefab, mPos, Quaternion.identity);
+			GameObject mPanel = Instantiate(areaPanelPrefab, mPos, Quaternion.identity);
 			mPanel.transform.SetParent(mPanelParents[i].transform, false);
 			mPanel.GetComponent<RectTransform>().sizeDelta = new Vector2(areaPanelWidth, areaPanelHeight);
 			// The name is the page id, which DrawPanelsAt and DrawPanelClear match on.

@@ -382,9 +382,7 @@ public class MainController : MonoBehaviour
             }
 
             //解锁闪动
-            bool mStatusFlash = false;
-
-            mStatusFlash = true;
+            bool mStatusFlash = true;
 
             if (gameUnlockSettingBtn)
             {

@@ -658,7 +658,7 @@ public class PlayerController : MonoBehaviour {
 		if (!instance) {
 			instance = this;
 		}
-		if (!MainController.instance || SceneManager.GetActiveScene().name.ToString () != "MainScene") {
+		if (!MainController.instance || SceneManager.GetActiveScene().name != "MainScene") {
 			return;
 		}
 

@@ -272,9 +272,7 @@ public class PlayerP2PNet : MonoBehaviour {
 								mInfo.status = 0;
 							}else {
 								IPEndPoint mGetEndPoint = new IPEndPoint(IPAddress.Parse(mGetClientListInfo[0]), int.Parse(mGetClientListInfo[1]));
-								EndPoint mRemovePoint = LuckyP2PNet.instance.clientList[iGetClientI];
 								LuckyP2PNet.instance.clientList[iGetClientI] = mGetEndPoint;
-								mRemovePoint = null;
 								mInfo.clientId = iGetClientI;
 								mInfo.clientIp = mGetClientList[mi];
 
@@ -674,7 +672,7 @@ public class PlayerP2PNet : MonoBehaviour {
 				if(mStep == 1) {
 					LuckyP2PNet.instance.GameGetRoomInfo(-1);
 				}else {
-					LuckyP2PNet.instance.SocketSend("200" + PlayerController.instance.levelSeeds.ToString(), -1);
+					LuckyP2PNet.instance.SocketSend("200" + PlayerController.instance.levelSeeds, -1);
 				}
 			}); // Send Ready Signal
 		}
