@@ -217,7 +217,7 @@ public static class Scenes {
 		player.levelTxt = Label("LevelText", pages[2], "00-01", 0, 860);
 		player.scoreTxt = Label("ScoreText", pages[2], "0", 0, 700);
 		var tap = Btn("TapArea", pages[2], null, 0, 0, () => player.GameOneTap());
-		((RectTransform)tap.transform).sizeDelta = new Vector2(1024, 1920);
+		((RectTransform)tap.transform).sizeDelta = new Vector2(GlobalGameHelper._uiWidth, GlobalGameHelper._uiHeight);
 		var hint = IdBtn("HintBtn", pages[2], "Hint", 400, -800, 30);
 		Picture("Image", hint.gameObject);
 		player.hintTotalText = Label("HintTotalText", hint.gameObject, PlayerPrefs.GetInt("HintTotal").ToString(), 40, 40);

@@ -12,7 +12,7 @@ public class GlobalGameHelper : MonoBehaviour {
 	// click lock: counts down one a frame, buttons wait while > 0
 	public static int btnClicked = 0;
 	public static int maxLevel = 200;
-	// the world list centres world 30 alone as its last
+	// the world list centres its last world alone
 	public static int maxWorld = 30;
 	public static int submitLevel = 0;
 

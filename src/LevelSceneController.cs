@@ -154,14 +154,14 @@ public class LevelSceneController : MonoBehaviour {
             var movePoint = new Vector3(1536, 0, 0);
             if(i == 0) {
                 target.mainPanel.GetComponent<RectTransform>().anchoredPosition = movePoint;
-                target.mainPanel.transform.DOLocalMoveX(-1024, t).SetRelative(true).OnComplete(TogglePanelCompleted);
+                target.mainPanel.transform.DOLocalMoveX(-GlobalGameHelper._uiWidth, t).SetRelative(true).OnComplete(TogglePanelCompleted);
 
                 uiTarget.GetComponent<RectTransform>().anchoredPosition = movePoint;
-                uiTarget.transform.DOLocalMoveX(-1024, t).SetRelative(true).OnComplete(TogglePanelCompleted);
+                uiTarget.transform.DOLocalMoveX(-GlobalGameHelper._uiWidth, t).SetRelative(true).OnComplete(TogglePanelCompleted);
             }
             else {
-                target.mainPanel.transform.DOLocalMoveX(-1024, t).SetRelative(true).OnComplete(TogglePanelCompleted);
-                uiTarget.transform.DOLocalMoveX(-1024, t).SetRelative(true).OnComplete(TogglePanelCompleted);
+                target.mainPanel.transform.DOLocalMoveX(-GlobalGameHelper._uiWidth, t).SetRelative(true).OnComplete(TogglePanelCompleted);
+                uiTarget.transform.DOLocalMoveX(-GlobalGameHelper._uiWidth, t).SetRelative(true).OnComplete(TogglePanelCompleted);
             }
         }
 
@@ -183,7 +183,7 @@ public class LevelSceneController : MonoBehaviour {
 
             var movePoint = new Vector3(i % 2 == 0 ? -180 : 180, 0);
             movePoint.y = (target.areaPanelHeight / 2f) - 150 - Mathf.Floor(i / 2) * 350;
-            if(showId == 30) {
+            if(showId == GlobalGameHelper.maxWorld) {
                 movePoint.x = 0;
             }
 

@@ -290,7 +290,7 @@ public class LuckyPanelMaker : MonoBehaviour {
 		for (int i = 0; i < mPanelTotal; i++) {
 			GameObject mPanel = Instantiate(areaPanelPrefab, mPos, Quaternion.identity);
 			mPanel.transform.SetParent(mPanelParents[i].transform, false);
-			mPanel.GetComponent<RectTransform>().sizeDelta = new Vector2(1024, areaPanelHeight);
+			mPanel.GetComponent<RectTransform>().sizeDelta = new Vector2(GlobalGameHelper._uiWidth, areaPanelHeight);
 			// The name is the page id, which DrawPanelsAt and DrawPanelClear match on.
 			mPanel.name = mId.ToString();
 			if (i == 0) {

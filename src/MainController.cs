@@ -425,8 +425,8 @@ public class MainController : MonoBehaviour
             GamePrepareShow(3);
 
             gamePages[3].transform.DOKill();
-            // Slides in from x = -1024 to 0 with an overshoot over 0.5 s.
-            gamePages[3].transform.localPosition = new Vector3(-1024, 0);
+            // Slides in from x = -1024, one UI width to the left, to 0 with an overshoot over 0.5 s.
+            gamePages[3].transform.localPosition = new Vector3(-GlobalGameHelper._uiWidth, 0);
             gamePages[3].transform.DOLocalMoveX(0, 0.5f).SetEase(Ease.OutBack);
 
             gameContinueVideoBar.fillAmount = 1;

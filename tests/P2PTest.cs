@@ -9,7 +9,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Job 12, two players over UDP on 127.0.0.1: the game (its own socket, default port 12128) against a
+/// Two players over UDP on 127.0.0.1: the game (its own socket, default port 12128) against a
 /// plain UdpClient "peer" that sends what the other game would, with an in-process match server.
 /// </summary>
 public class P2PTest : GameTest {
