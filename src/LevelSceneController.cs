@@ -171,7 +171,7 @@ public class LevelSceneController : MonoBehaviour {
 
     public void WorldDrawPanelAt(int mPageId, GameObject[] mPanels) {
         var target = panelMaker[0];
-        var target1 = mPanels[0];
+        var pagePanel = mPanels[0];
 
         var worldGroup = target.areaItemTotal;
         var idPage = mPageId * worldGroup;
@@ -187,21 +187,21 @@ public class LevelSceneController : MonoBehaviour {
                 movePoint.x = 0;
             }
 
-            var inst1 = Instantiate(worldPanelBtnPrefab, movePoint, Quaternion.identity);
-            inst1.transform.SetParent(target1.transform, false);
+            var btnObject = Instantiate(worldPanelBtnPrefab, movePoint, Quaternion.identity);
+            btnObject.transform.SetParent(pagePanel.transform, false);
 
-            var btnManager = inst1.GetComponent<BtnManager>();
+            var btnManager = btnObject.GetComponent<BtnManager>();
 
             var currentColor = worldBtnColors[i % 6];
 
-            Image panelColor = inst1.GetComponent<Image>();
-            var loc = inst1.transform.Find("Text");
+            Image panelColor = btnObject.GetComponent<Image>();
+            var loc = btnObject.transform.Find("Text");
             Text text = loc.GetComponent<Text>();
 
-            loc = inst1.transform.Find("Unlock");
+            loc = btnObject.transform.Find("Unlock");
             Text unlockText = loc.GetComponent<Text>();
 
-            loc = inst1.transform.Find("Unlocked");
+            loc = btnObject.transform.Find("Unlocked");
             Image unLockedColor = loc.GetComponent<Image>();
 
             text.color = currentColor;
@@ -218,10 +218,10 @@ public class LevelSceneController : MonoBehaviour {
             }
 
             if(showId == 1 && levelHelpIsUsed == 0) {
-                inst1.GetComponent<Image>().DOFade(0.2f, 0.5f).SetLoops(-1);
+                btnObject.GetComponent<Image>().DOFade(0.2f, 0.5f).SetLoops(-1);
             }
 
-            inst1.GetComponent<Image>().color = new Color(0, 0, 0, 0.6f);
+            btnObject.GetComponent<Image>().color = new Color(0, 0, 0, 0.6f);
             if(showId <= worldMax) {
                 btnManager.btnSubId = showId;
 
@@ -251,7 +251,7 @@ public class LevelSceneController : MonoBehaviour {
             else {
                 btnManager.btnId = 0;
                 btnManager.btnSelf.enabled = false;
-                loc = inst1.transform.Find("Locked");
+                loc = btnObject.transform.Find("Locked");
                 loc.localScale = new Vector3(1, 1);
             }
         }
@@ -259,7 +259,7 @@ public class LevelSceneController : MonoBehaviour {
 
     public void LevelDrawPanelAtList(int mPageId, GameObject[] mPanels) {
         var target = panelMaker[1];
-        var target1 = mPanels[0];
+        var pagePanel = mPanels[0];
 
         var panelHeight = target.areaPanelHeight;
         var centerY = panelHeight / 2f;
@@ -292,33 +292,33 @@ public class LevelSceneController : MonoBehaviour {
             var Y = upY - (panelSizeVertical + panelMarginVertical) * yID;
             var movePoint = new Vector3(X, Y);
 
-            var inst1 = Instantiate(levelPanelBtnPrefab, movePoint, Quaternion.identity);
-            inst1.transform.SetParent(target1.transform, false);
-            var btnManager = inst1.GetComponent<BtnManager>();
+            var btnObject = Instantiate(levelPanelBtnPrefab, movePoint, Quaternion.identity);
+            btnObject.transform.SetParent(pagePanel.transform, false);
+            var btnManager = btnObject.GetComponent<BtnManager>();
 
             if(showId <= levelMax) {
                 btnManager.btnSubId = showId;
 
-                var txt = inst1.transform.Find("Text").GetComponent<Text>();
+                var txt = btnObject.transform.Find("Text").GetComponent<Text>();
                 txt.text = showId.ToString();
 
                 if(showId == level) {
-                    inst1.GetComponent<Image>().color = currentItemColor;
+                    btnObject.GetComponent<Image>().color = currentItemColor;
                 }
             }
             else {
                 btnManager.btnId = 0;
                 btnManager.btnSelf.enabled = false;
-                inst1.GetComponent<Image>().color = new Color(1f, 1f, 1f, 0.1f);
-                inst1.transform.Find("Text").localScale = new Vector3(0, 0);
-                inst1.transform.Find("Locked").localScale = new Vector3(1, 1);
+                btnObject.GetComponent<Image>().color = new Color(1f, 1f, 1f, 0.1f);
+                btnObject.transform.Find("Text").localScale = new Vector3(0, 0);
+                btnObject.transform.Find("Locked").localScale = new Vector3(1, 1);
             }
         }
     }
 
     public void LevelDrawPanelAt(int mPageId, GameObject[] mPanels) {
         var target = panelMaker[1];
-        var target1 = mPanels[0];
+        var pagePanel = mPanels[0];
 
         var panelHeight = target.areaPanelHeight;
         var centerY = panelHeight / 2f;
@@ -368,25 +368,25 @@ public class LevelSceneController : MonoBehaviour {
         var Sin = new float[count - 1];
 
         for(var i = 0; i < count - 1; i++) {
-            var lineImage1 = Instantiate<Image>(lineImagePrefab);
-            lineImage1.transform.SetParent(mPanels[1].transform, false);
+            var lineImage = Instantiate<Image>(lineImagePrefab);
+            lineImage.transform.SetParent(mPanels[1].transform, false);
 
-            var rt = lineImage1.GetComponent<RectTransform>();
-            var rv1 = bgPoints[i + 1] - bgPoints[i];
-            magnitudes[i] = rv1.magnitude;
+            var rt = lineImage.GetComponent<RectTransform>();
+            var lineVector = bgPoints[i + 1] - bgPoints[i];
+            magnitudes[i] = lineVector.magnitude;
             lineLength += magnitudes[i];
 
             rt.sizeDelta = new Vector2(magnitudes[i], rt.sizeDelta.y);
             rt.pivot = new Vector2(0, 0.5f);
             rt.localPosition = bgPoints[i];
 
-            atans[i] = Mathf.Atan2(rv1.y, rv1.x);
+            atans[i] = Mathf.Atan2(lineVector.y, lineVector.x);
             rt.localRotation = Quaternion.Euler(0, 0, atans[i] * Mathf.Rad2Deg);
 
             Sin[i] = Mathf.Sin(atans[i]);
             Cos[i] = Mathf.Cos(atans[i]);
 
-            lineImage1.color = pointColor;
+            lineImage.color = pointColor;
         }
 
         var addX = lineLength / target.areaItemTotal;
@@ -409,29 +409,29 @@ public class LevelSceneController : MonoBehaviour {
             }
 
             var movePoint = new Vector3(moveX, moveY - centerY);
-            var inst1 = Instantiate(levelPanelBtnPrefab, movePoint, Quaternion.identity);
-            inst1.transform.SetParent(target1.transform, false);
+            var btnObject = Instantiate(levelPanelBtnPrefab, movePoint, Quaternion.identity);
+            btnObject.transform.SetParent(pagePanel.transform, false);
 
-            var rt = inst1.GetComponent<RectTransform>();
+            var rt = btnObject.GetComponent<RectTransform>();
             rt.anchoredPosition = movePoint;
             rt.localRotation = Quaternion.Euler(0, 0, atans[moveCount] * Mathf.Rad2Deg - 90);
 
-            BtnManager btnManager = inst1.GetComponent<BtnManager>();
+            BtnManager btnManager = btnObject.GetComponent<BtnManager>();
             if(showId <= levelMax) {
 
                 btnManager.btnSubId = showId;
-                inst1.transform.Find("Text").GetComponent<Text>().text = showId.ToString();
+                btnObject.transform.Find("Text").GetComponent<Text>().text = showId.ToString();
 
                 if(showId == level) {
-                    inst1.GetComponent<Image>().color = currentItemColor;
+                    btnObject.GetComponent<Image>().color = currentItemColor;
                 }
             }
             else {
                 btnManager.btnId = 0;
                 btnManager.btnSelf.enabled = false;
 
-                inst1.transform.Find("Text").localScale = new Vector3(0, 0);
-                inst1.transform.Find("Locked").localScale = new Vector3(1, 1);
+                btnObject.transform.Find("Text").localScale = new Vector3(0, 0);
+                btnObject.transform.Find("Locked").localScale = new Vector3(1, 1);
             }
 
             if(totalDistance + addX > magnitudes[moveCount]) {

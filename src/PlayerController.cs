@@ -687,8 +687,8 @@ public class PlayerController : MonoBehaviour {
 						stickStatus = 4;
 					} else if (stickStatus == 4) {
 						
-						BlockManager tmp2 = stickObject.GetComponent<BlockManager>();
-						tmp2.itemType = 1;
+						BlockManager mStickManager = stickObject.GetComponent<BlockManager>();
+						mStickManager.itemType = 1;
 						stickStatus = -1;
 						stickObject.transform.SetParent (groundParent.transform,true);
 						SoundManager.instance.PlaySound(SoundManager.instance.scoreAudio,false,true);
